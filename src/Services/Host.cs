@@ -315,8 +315,8 @@ namespace HostClientWindows.Services
                 datosContribuyente.regimentexto = parameters.regimentexto;
             }
 
-            // Ninguno leaves the previous origen in place.
-            if (origen != OrigenDeclaracion.Ninguno)
+            // vacio leaves the previous origen in place.
+            if (origen != OrigenDeclaracion.vacio)
                 datosContribuyente.origen = origen.ToString();
             if (!string.IsNullOrEmpty(tipoDisco))
                 datosContribuyente.tipodisco = tipoDisco;

@@ -98,7 +98,7 @@ namespace HostClientWindows.Services
                 // HTMLComodin. Example: "ABC010101XYZ-5-2023-1-0.xml" gives rfc, regimen,
                 // ejercicio, tipodeclaracion and tipocomplementaria, provided HTMLComodin is '-'.
                 // A name with fewer than five parts throws when the parts are indexed.
-                var archivoData = archivo.Replace(".xml", "").Substring(archivo.LastIndexOf('\\') + 1).Split(Convert.ToChar(ConfigurationManager.AppSettings["HTMLComodin"]));
+                var archivoData = Path.GetFileNameWithoutExtension(archivo).Split(Convert.ToChar(ConfigurationManager.AppSettings["HTMLComodin"]));
                 var parametros = new Parametros
                 {
                     rfc = archivoData[0],
@@ -390,7 +390,7 @@ namespace HostClientWindows.Services
             {
                 // Id and Descripcion are both the text before the first '-' in the file name,
                 // which is the RFC part of the declaration key.
-                return new Catalogo { Id = f.Split('-')[0].Substring(f.Split('-')[0].LastIndexOf("\\") + 1), Descripcion = f.Split('-')[0].Substring(f.Split('-')[0].LastIndexOf("\\") + 1) };
+                return new Catalogo { Id = Path.GetFileName(f).Split('-')[0], Descripcion = Path.GetFileName(f).Split('-')[0] };
             }).Distinct().ToList();
             catalogo.Insert(0, new Catalogo { Id = "0", Descripcion = "Ver todos" });
             return JsonConvert.SerializeObject(catalogo);
