@@ -459,10 +459,13 @@ namespace HostClientWindows.Services
             requestWriter.Close();
 
             // Read the response
-            HttpWebResponse response = webrequest.GetResponse() as HttpWebResponse;
             Dictionary<string, string> collection = new Dictionary<string, string>();
-            StreamReader sr = new StreamReader(response.GetResponseStream());
-            collection.DecodeFromJson(sr.ReadToEnd());
+            // The response is closed so its connection goes back to the pool for the next call.
+            using (HttpWebResponse response = webrequest.GetResponse() as HttpWebResponse)
+            using (StreamReader sr = new StreamReader(response.GetResponseStream()))
+            {
+                collection.DecodeFromJson(sr.ReadToEnd());
+            }
 
             return collection;
         }

@@ -222,7 +222,7 @@ namespace Servicios
                 lineas.Add(((string)entidadPlantilla?.Attribute("nombre") ?? "Entidad " + (string)entidad.Attribute("id")).ToUpper());
                 foreach (XElement propiedad in entidad.Elements("propiedad"))
                 {
-                    XElement campo = entidadPlantilla?.Elements("propiedad").FirstOrDefault(p => (string)p.Attribute("claveinformativa") == (string)propiedad.Attribute("claveinformativa"));
+                    XElement campo = plantilla?.Descendants("propiedad").FirstOrDefault(p => (string)p.Attribute("claveinformativa") == (string)propiedad.Attribute("claveinformativa"));
                     if ((string)campo?.Attribute("oculto") != "true")
                         lineas.Add("   " + ((string)campo?.Attribute("etiqueta") ?? (string)propiedad.Attribute("claveinformativa")) + ": " + propiedad.Value);
                 }
