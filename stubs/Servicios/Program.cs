@@ -149,7 +149,8 @@ namespace Servicios
 
         private static string Recepcion(string rfc, XDocument declaracion)
         {
-            if (Contribuyente(rfc) == null)
+            XElement contribuyente = Contribuyente(rfc);
+            if (contribuyente == null)
                 return Respuesta("2", "La sesión no es válida");
             if (Valor(declaracion, "3") != rfc)
                 return Respuesta("2", "El RFC de la declaración no corresponde al usuario autenticado");
@@ -168,7 +169,7 @@ namespace Servicios
             {
                 "ACUSE DE RECIBO - DECLARACION ANUAL", string.Empty,
                 "RFC: " + rfc,
-                "Nombre: " + Nombre(Contribuyente(rfc)),
+                "Nombre: " + Nombre(contribuyente),
                 "Ejercicio: " + ejercicio,
                 "Numero de operacion: " + folio,
                 "Fecha de presentacion: " + DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture),
