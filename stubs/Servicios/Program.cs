@@ -77,9 +77,7 @@ namespace Servicios
                 else if (ruta.StartsWith("/servicios/catalogos/"))
                     Responder(c, 200, "application/json", JObject.Parse(File.ReadAllText(Path.Combine(datos, "Catalogos.json")))[ruta.Split('/').Last()].ToString(Newtonsoft.Json.Formatting.None));
                 else if (ruta == "/servicios/plantilla")
-                    Responder(c, 200, "application/json", Plantilla(q["regimen"]) != null
-                        ? Respuesta("1", Base64(Plantilla(q["regimen"]).ToString()))
-                        : Respuesta("2", Base64("No existe una plantilla para el régimen " + q["regimen"])));
+                    Responder(c, 200, "application/json", RespuestaPlantilla(q["regimen"]));
                 else if (ruta == "/servicios/precarga")
                     Responder(c, 200, "application/json", Precarga(RfcSesion(bearer), q));
                 else if (ruta == "/servicios/recepcion" && post)
@@ -114,6 +112,14 @@ namespace Servicios
             string token = Guid.NewGuid().ToString("N");
             lock (bloqueo) tokensAcceso.Add(token);
             Responder(c, 200, "application/json", JsonConvert.SerializeObject(new { access_token = token, token_type = "bearer", expires_in = "3600", scope = forma["scope"] }));
+        }
+
+        private static string RespuestaPlantilla(string regimen)
+        {
+            XElement plantilla = Plantilla(regimen);
+            return plantilla != null
+                ? Respuesta("1", Base64(plantilla.ToString()))
+                : Respuesta("2", Base64("No existe una plantilla para el régimen " + regimen));
         }
 
         private static string Precarga(string rfc, System.Collections.Specialized.NameValueCollection q)
