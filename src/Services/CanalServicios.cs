@@ -39,6 +39,10 @@ namespace HostClientWindows.Services
         /// it on completion or failure.
         /// </summary>
         private ManualResetEvent allDone = new ManualResetEvent(false);
+        /// <summary>
+        /// The failure of the current call, recorded by the callbacks and thrown by InvocarServicio.
+        /// </summary>
+        private Exception error;
         private bool _isDisposed;
         #endregion Variables
 
@@ -117,10 +121,10 @@ namespace HostClientWindows.Services
                     webrequest.Headers.Add("Authorization", "Bearer " + accessToken);
                     webrequest.Method = "POST";
                     webrequest.ContentLength = buffer1.Length;
+                    webrequest.ContentType = "text/plain";
                     Stream postData1 = webrequest.GetRequestStream();
                     postData1.Write(buffer1, 0, buffer1.Length);
                     postData1.Close();
-                    webrequest.ContentType = "text/plain";
                 }
                 else
                 {
@@ -129,11 +133,11 @@ namespace HostClientWindows.Services
                     // dictionary is left unchanged.
                     var buffer1 = Encoding.UTF8.GetBytes(requestParameters["contenido"]);
                     webrequest.ContentLength = buffer1.Length;
+                    webrequest.ContentType = contentType;
 
                     Stream postData1 = webrequest.GetRequestStream();
                     postData1.Write(buffer1, 0, buffer1.Length);
                     postData1.Close();
-                    webrequest.ContentType = contentType;
                 }
                 if(isZipped)
                 {
@@ -145,8 +149,8 @@ namespace HostClientWindows.Services
                 // its quotes becomes ABC; quotes inside the payload are lost too.
                 if (isZipped)
                     this.textResponse = this.textResponse.Replace("\"", string.Empty);
-                // textResponse keeps the text of an earlier call when this response was empty, one
-                // character long or failed.
+                // textResponse keeps the text of an earlier call when this response was empty; a
+                // failed call throws.
                 respuesta = this.textResponse;
             }
             catch (Exception)
@@ -185,8 +189,8 @@ namespace HostClientWindows.Services
             {
                 throw;
             }
-            // This is the shared textResponse, so an empty or failed response returns the previous
-            // call's text.
+            // This is the shared textResponse, so an empty response returns the previous call's
+            // text; a failed one throws.
             return textResponse;
         }
 
@@ -255,6 +259,8 @@ namespace HostClientWindows.Services
             // Crear el estado al request.  
             RequestState rs = new RequestState();
             rs.request = webrequest;
+            allDone.Reset();
+            error = null;
             // The response is read asynchronously, so HttpWebRequest.Timeout does not apply. The
             // wait registered next aborts the request after TIMEOUT_SERVICIOS milliseconds
             // instead.
@@ -273,6 +279,10 @@ namespace HostClientWindows.Services
             if (rs.response != null)
             {
                 rs.response.Close();
+            }
+            if (error != null)
+            {
+                throw error;
             }
         }
         /// <summary>
@@ -316,11 +326,12 @@ namespace HostClientWindows.Services
                 // Iniciar a leer las lineas del response.  
                 streamResponse.BeginRead(rs.BufferRead, 0, BUFFER_SIZE, new AsyncCallback(ReadCallBack), rs);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // Any failure, including an HTTP error status or an abort, is recorded only as
-                // Codigo "0" and releases the waiting caller; textResponse is not changed.
+                // Any failure, including an HTTP error status or an abort, is recorded as Codigo
+                // "0" and as the error InvocarServicio throws, and releases the waiting caller.
                 mensaje.Codigo = "0";
+                this.error = ex;
                 this.allDone.Set();
             }
         }
@@ -339,23 +350,27 @@ namespace HostClientWindows.Services
                 // until the stream reports 0 bytes.
                 if (read > 0)
                 {
-                    rs.requestData.Append(Encoding.UTF8.GetString(rs.BufferRead, 0, read));
+                    // The decoder keeps a character split between two reads until its last bytes
+                    // arrive.
+                    char[] caracteres = new char[Encoding.UTF8.GetMaxCharCount(read)];
+                    rs.requestData.Append(caracteres, 0, rs.decoder.GetChars(rs.BufferRead, 0, read, caracteres, 0));
                     streamResponse.BeginRead(rs.BufferRead, 0, BUFFER_SIZE, new AsyncCallback(ReadCallBack), rs);
                     return;
                 }
                 else
                 {
-                    // A body of zero or one character leaves textResponse at its previous value.
-                    if (rs.requestData.Length > 1)
+                    // An empty body leaves textResponse at its previous value.
+                    if (rs.requestData.Length > 0)
                     {
                         this.textResponse = rs.requestData.ToString();
                     }
                     streamResponse.Close();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 mensaje.Codigo = "0";
+                this.error = ex;
                 // allDone is a ManualResetEvent, so setting it again below has no further effect.
                 this.allDone.Set();
             }
@@ -497,6 +512,7 @@ namespace HostClientWindows.Services
         /// </summary>
         private const int BUFFER_SIZE = 1024;
         public StringBuilder requestData;
+        public Decoder decoder;
         public byte[] BufferRead; 
         /// <summary>
         /// Para enviar como parmatero.
@@ -519,6 +535,7 @@ namespace HostClientWindows.Services
         {
             BufferRead = new byte[BUFFER_SIZE];
             requestData = new StringBuilder("");
+            decoder = Encoding.UTF8.GetDecoder();
             request = null;
             streamResponse = null;
         }

@@ -207,12 +207,14 @@ namespace HostClientWindows.Services
             documentoXML.Load(rutaArchivo);
             CspParameters cspParams = new CspParameters();
             cspParams.KeyContainerName = "XML_ENC_RSA_KEY";
-            RSACryptoServiceProvider rsa = new RSACryptoServiceProvider(cspParams);
-            Base64Converter.Decrypt(documentoXML, rsa, "rsaKey");
+            using (RSACryptoServiceProvider rsa = new RSACryptoServiceProvider(cspParams))
+            {
+                Base64Converter.Decrypt(documentoXML, rsa, "rsaKey");
+            }
             var elemento = documentoXML.GetElementsByTagName("declaracion")[0] as XmlElement;
-            // Only the contents of the first declaracion element are returned, not the element
-            // itself.
-            return elemento.InnerXml;
+            // Only the text of the first declaracion element is returned, as GuardarDeclaracionDisco
+            // stored it.
+            return elemento.InnerText;
         }
 
         internal string ObtenerTituloRevision(Parametros parameters, HtmlElementCollection elementos)
@@ -275,7 +277,7 @@ namespace HostClientWindows.Services
             }
             var rutaArchivo = string.Concat(this.REPOSITORIO_PLANTILLAS, "\\", ObtenerIdentificadorPlantilla(parameters), "-", nombre, ".bin");
 
-            using (var stream = new FileStream(rutaArchivo, FileMode.OpenOrCreate, FileAccess.ReadWrite))
+            using (var stream = new FileStream(rutaArchivo, FileMode.Create, FileAccess.ReadWrite))
             {
                 stream.Write(contenido, 0, contenido.Length);
             }

@@ -38,7 +38,7 @@ namespace HostClientWindows.Tools
         public static void CodeXMLFile(XmlDocument documento)
         {
             XmlElement elemento = (XmlElement)documento.GetElementsByTagName("declaracion")[0];
-            RSACryptoServiceProvider rsa = new RSACryptoServiceProvider(new CspParameters { KeyContainerName = CONTENEDOR_LLAVE });
+            using (RSACryptoServiceProvider rsa = new RSACryptoServiceProvider(new CspParameters { KeyContainerName = CONTENEDOR_LLAVE }))
             using (RijndaelManaged llaveSesion = new RijndaelManaged { KeySize = 256 })
             {
                 EncryptedKey llaveCifrada = new EncryptedKey

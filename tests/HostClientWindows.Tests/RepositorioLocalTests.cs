@@ -4,6 +4,7 @@ using System.Linq;
 using HostClientWindows.Constantes;
 using HostClientWindows.Modelo;
 using HostClientWindows.Services;
+using HostClientWindows.Tools;
 using Newtonsoft.Json;
 using Xunit;
 
@@ -35,6 +36,10 @@ namespace HostClientWindows.Tests
                 Assert.Contains("EncryptedData", enDisco);
                 Assert.DoesNotContain(declaracion, enDisco);
                 Assert.Equal(declaracion, repositorio.CargarDatosPlantillaTemporalXML(new Parametros { idForma = parametros.idForma }));
+
+                string marcado = Base64Converter.DecodeBase64(declaracion);
+                repositorio.GuardarDeclaracionDisco(marcado, parametros);
+                Assert.Equal(marcado, repositorio.CargarDatosPlantillaTemporalXML(parametros));
             }
         }
 
@@ -61,6 +66,28 @@ namespace HostClientWindows.Tests
                 Assert.False(File.Exists(Apoyo.Datos + "/Declaraciones/CEJ010101AA1-10-2025-1-0.xml"));
                 Assert.True(File.Exists(Apoyo.Datos + "/Declaraciones/CEJ010101AA1-10-2025-1-0.deleted"));
             }
+        }
+
+        [Fact]
+        public void CatalogosDelContribuyenteSeReconstruyenDesdeDiscoComoSeGuardaronAlUltimo()
+        {
+            Parametros parametros = Apoyo.Parametros(Apoyo.RfcFisica, "2", "2025");
+            Host host = new Host();
+            host.ObtenerCatalogoSubregimen();
+            Catalogos guardados = host.ObtenerCatalogoArea();
+            Catalogos reconstruidos = new Catalogos();
+            using (RepositorioLocal repositorio = new RepositorioLocal())
+            {
+                repositorio.GuardarCatalogoSubRegimen(parametros, guardados);
+                repositorio.GuardarCatalogoArea(parametros, guardados);
+                guardados.CatalogoAreasGeograficas = JsonConvert.SerializeObject(new[] { new Catalogo { Id = "1", Descripcion = "Resto del país" } });
+                repositorio.GuardarCatalogoArea(parametros, guardados);
+                repositorio.LlenarCatalogos(parametros, reconstruidos);
+            }
+
+            Assert.Equal(guardados.CatalogoSubRegimenes, reconstruidos.CatalogoSubRegimenes);
+            Assert.Contains("Servicios profesionales", reconstruidos.CatalogoSubRegimenes);
+            Assert.Equal(guardados.CatalogoAreasGeograficas, reconstruidos.CatalogoAreasGeograficas);
         }
 
         [Fact]

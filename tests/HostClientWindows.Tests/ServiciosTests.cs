@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Text;
+using System.Threading;
 using System.Xml.Linq;
 using HostClientWindows.Constantes;
 using HostClientWindows.Modelo;
@@ -148,6 +151,45 @@ namespace HostClientWindows.Tests
             Assert.Contains("RFC: LOPA800101AB1", pdf);
             Assert.Contains("Importe a cargo: 1500.00", pdf);
             Assert.Equal(new[] { "2", "El RFC de la declaración no corresponde al usuario autenticado" }, new[] { rechazo.Codigo, rechazo.Mensaje });
+        }
+
+        [Fact]
+        public void CanalServiciosEntregaCadaRespuestaEnteraYNoCallaSusFallas()
+        {
+            string texto = new string('€', 1500);
+            HttpListener eco = new HttpListener();
+            eco.Prefixes.Add(ConfigurationManager.AppSettings["SERVICIO_ZENLANIA"] + "eco/");
+            eco.Start();
+            ThreadPool.QueueUserWorkItem(_ =>
+            {
+                while (eco.IsListening)
+                {
+                    HttpListenerContext c;
+                    try { c = eco.GetContext(); } catch (HttpListenerException) { return; } catch (ObjectDisposedException) { return; }
+                    byte[] cuerpo = Encoding.UTF8.GetBytes(c.Request.HttpMethod == "POST" ? c.Request.ContentType : texto);
+                    c.Response.OutputStream.Write(cuerpo, 0, cuerpo.Length);
+                    c.Response.Close();
+                }
+            });
+            try
+            {
+                string token = CanalServicios.ObtenerTokenAcceso();
+                using (CanalServicios canal = new CanalServicios())
+                {
+                    Assert.Equal(texto, canal.GetProtectedResource(token, "eco/", new Dictionary<string, string>(), true, false, TipoConsulta.Consulta));
+                    Assert.Equal("application/xml", canal.GetProtectedResource(token, "eco/", new Dictionary<string, string> { { "contenido", "<a/>" } }, false, false, TipoConsulta.Consulta, false, "application/xml"));
+                    Assert.Contains("Sueldos y salarios", canal.GetProtectedResource(token, "catalogos/Regimenes/", new Dictionary<string, string>(), true, false, TipoConsulta.Consulta));
+                    Assert.Contains("Del ejercicio", canal.GetProtectedResource(token, "catalogos/Periodos/", new Dictionary<string, string>(), true, false, TipoConsulta.Consulta));
+                }
+                using (CanalServicios canal = new CanalServicios())
+                {
+                    Assert.Throws<WebException>(() => canal.GetProtectedResource("caducado", "catalogos/Regimenes/", new Dictionary<string, string>(), true, false, TipoConsulta.Consulta));
+                }
+            }
+            finally
+            {
+                eco.Close();
+            }
         }
     }
 }
