@@ -96,58 +96,69 @@ namespace HostClientWindows
         {
             FaseMotor faseMotor = (FaseMotor)stateinfo;
 
-            switch (faseMotor)
+            // An exception must not leave this thread-pool callback, or the process ends; the
+            // phases that reach it are the template downloads, so it is shown as theirs.
+            try
             {
-                case FaseMotor.CARGA_PANTALLA_INICIO:
-                    {
-                        cierraForm = false;
-                        string[] datosPantallaInicio = new string[2];
-
-                        using (RepositorioLocal servicioLocal = new RepositorioLocal())
+                switch (faseMotor)
+                {
+                    case FaseMotor.CARGA_PANTALLA_INICIO:
                         {
-                            datosPantallaInicio[0] = servicioLocal.ConsultarDeclaraciones();
-                            datosPantallaInicio[1] = servicioLocal.ConsultarContribuyentes();
-                        }
+                            cierraForm = false;
+                            string[] datosPantallaInicio = new string[2];
 
-                        CargarDatoDiv(datosPantallaInicio, "PANTALLA_INICIO");
-                        MonitorearAccion();
+                            using (RepositorioLocal servicioLocal = new RepositorioLocal())
+                            {
+                                datosPantallaInicio[0] = servicioLocal.ConsultarDeclaraciones();
+                                datosPantallaInicio[1] = servicioLocal.ConsultarContribuyentes();
+                            }
+
+                            CargarDatoDiv(datosPantallaInicio, "PANTALLA_INICIO");
+                            MonitorearAccion();
+                            break;
+                        }
+                    case FaseMotor.CARGA_PLANTILLA_NUEVA:
+                        State = NavigationState.TemplateLoaded;
+                        ModificarTextoForma("Cargando Plantilla.. Espere....");
+                        CargarDatoDiv(OrigenDeclaracion.servicio, "DATOS_CONTRIBUYENTE");
+                        ThreadLoadTemplateAsyncCall();
                         break;
-                    }
-                case FaseMotor.CARGA_PLANTILLA_NUEVA:
-                    State = NavigationState.TemplateLoaded;
-                    ModificarTextoForma("Cargando Plantilla.. Espere....");
-                    CargarDatoDiv(OrigenDeclaracion.servicio, "DATOS_CONTRIBUYENTE");
-                    ThreadLoadTemplateAsyncCall();
-                    break;
-                case FaseMotor.CARGA_CATALOGOS_CONFIGURACION:
-                    ThreadLoadCatalogsAsyncCall();
-                    break;
-                case FaseMotor.PRECARGA_NUEVA:
-                    ThreadPreLoadAsyncCall();
-                    break;
-                case FaseMotor.CARGA_DECLARACION_LOCAL:
-                    //Generar e insertar los datos de la plantilla temporal guardada  
-                    ThreadLoadDeclarationDataAsyncCall();
-                    break;
-                case FaseMotor.CARGA_CATALOGO_SUBREGIMEN:
-                    ThreadLoadRegimenesCatalogs();
-                    break;
-                case FaseMotor.CARGA_CATALOGO_AREA:
-                    ThreadLoadAreasCatalogs();
-                    break;
-                case FaseMotor.CARGA_COMPLEMENTARIA:
-                    CargarDatoDiv(OrigenDeclaracion.servicio, "DATOS_CONTRIBUYENTE");
-                    ModificarTextoForma("Cargando Plantilla.. Espere....");
-                    ThreadLoadTemplateAsyncCall();
-                    break;
-                case FaseMotor.CARGA_DECLARACION_VIGENTE:
-                    ModificarTextoForma("Cargando Declaración Vigente.. Espere....");
-                    ThreadPreLoadAsyncCall();
-                    break;
-                case FaseMotor.PRECARGA_COMPLEMENTARIA:
-                    ModificarTextoForma("Cargando Precarga.. Espere....");
-                    ThreadPreLoadComplementaryAsyncCall();
-                    break;
+                    case FaseMotor.CARGA_CATALOGOS_CONFIGURACION:
+                        ThreadLoadCatalogsAsyncCall();
+                        break;
+                    case FaseMotor.PRECARGA_NUEVA:
+                        ThreadPreLoadAsyncCall();
+                        break;
+                    case FaseMotor.CARGA_DECLARACION_LOCAL:
+                        //Generar e insertar los datos de la plantilla temporal guardada  
+                        ThreadLoadDeclarationDataAsyncCall();
+                        break;
+                    case FaseMotor.CARGA_CATALOGO_SUBREGIMEN:
+                        ThreadLoadRegimenesCatalogs();
+                        break;
+                    case FaseMotor.CARGA_CATALOGO_AREA:
+                        ThreadLoadAreasCatalogs();
+                        break;
+                    case FaseMotor.CARGA_COMPLEMENTARIA:
+                        CargarDatoDiv(OrigenDeclaracion.servicio, "DATOS_CONTRIBUYENTE");
+                        ModificarTextoForma("Cargando Plantilla.. Espere....");
+                        ThreadLoadTemplateAsyncCall();
+                        break;
+                    case FaseMotor.CARGA_DECLARACION_VIGENTE:
+                        ModificarTextoForma("Cargando Declaración Vigente.. Espere....");
+                        ThreadPreLoadAsyncCall();
+                        break;
+                    case FaseMotor.PRECARGA_COMPLEMENTARIA:
+                        ModificarTextoForma("Cargando Precarga.. Espere....");
+                        ThreadPreLoadComplementaryAsyncCall();
+                        break;
+                }
+            }
+            catch (Exception ex)
+            {
+                this.mensaje = "Hubo un error al cargar la plantilla";
+                Logger.RegistrarError(ex, this.mensaje);
+                this.MostrarMensaje("CARGA_PLANTILLAS");
             }
         }
 
@@ -162,8 +173,14 @@ namespace HostClientWindows
         private void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             pruebaBandera = false;
-            // e.Result is only the phase that DoWork received. If DoWork throws, reading Result
-            // throws again, on the UI thread.
+            // e.Result is only the phase that DoWork received. If DoWork threw, there is no
+            // Result: the error is logged and shown instead.
+            if (e.Error != null)
+            {
+                Logger.RegistrarError(e.Error, string.Empty);
+                System.Windows.Forms.MessageBox.Show("Hubo un error, intente de nuevo");
+                return;
+            }
             FaseMotor faseMotor = (FaseMotor)e.Result;
 
             //Ejecuta la validación de la fase que fue terminada.
@@ -499,6 +516,9 @@ namespace HostClientWindows
                 this.ObtenerRespuestaMensaje(this.hostService.LlenarMensajeUsuario(respuesta, "CARGA_PLANTILLAS"), out mensajePrecarga);
 
                 string templateString = mensajePrecarga;
+                // From here on mensajePrecarga holds no service message, so a failure below is
+                // shown with the generic one, not with the template.
+                mensajePrecarga = string.Empty;
 
                 this.CargaDatosFormulario(templateString);
                 this.MonitorearAccion();
@@ -739,7 +759,7 @@ namespace HostClientWindows
                     break;
                 
                 case "PRECARGA_DECLARACION":
-                    motorProxy.CargarDeclaracionNormal(this.webBrowser.Document.Body.Children, (string)dato);
+                    this.cadenaPreCarga = motorProxy.CargarDeclaracionNormal(this.webBrowser.Document.Body.Children, (string)dato);
                     break;
                 
                 case "DECLARACION_TEMPORAL":
@@ -1012,9 +1032,9 @@ namespace HostClientWindows
                           {
                               // OPDELETELOCALDEC uses the parameters stored by the earlier
                               // OPDESCARGA. It assumes the page sends it only after OPDESCARGA has
-                              // run.
+                              // run, and takes the same load path.
                               parameters.tipodocumento = 9;
-                              State = NavigationState.LoadTemplate;
+                              State = parameters.tipodeclaracion != ConfigurationManager.AppSettings["DECLARACION_COMPLEMENTARIA"] ? NavigationState.LoadTemplate : NavigationState.LoadComplementaryTemplate;
                               actionCheck.BehaviorDivStop();
                               this.RedireccionaPaginaEngine("stepthree.html");
                               this.CargarDatoDiv(OrigenDeclaracion.vacio, "DATOS_CONTRIBUYENTE");
@@ -1258,6 +1278,7 @@ namespace HostClientWindows
         /// <param name="e"></param>
         private void timerClose_Tick(object sender, EventArgs e)
         {
+            ((System.Windows.Forms.Timer)sender).Dispose();
             cierraForm = true;
             Close();            
         }
@@ -1276,8 +1297,11 @@ namespace HostClientWindows
                 return;
             }
 
-            // Each call creates a new BehaviorDivCheck and replaces the field without stopping the
-            // old one. Callers stop the previous monitor first with BehaviorDivStop.
+            // Each call stops the previous monitor and replaces it with a new BehaviorDivCheck.
+            if (this.actionCheck != null)
+            {
+                this.actionCheck.BehaviorDivStop();
+            }
             this.actionCheck = new BehaviorDivCheck();
             this.actionCheck.HtmlElementToCheck = this.webBrowser.Document.Body.Children[ConfigurationManager.AppSettings["DIV_OPERACIONES"]];
 

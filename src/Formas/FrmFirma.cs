@@ -90,13 +90,14 @@ namespace HostClientWindows.Formas
                         // BehaviorDivStop is called before the modal file dialog opens, and a new
                         // monitor is created once the dialog closes.
                         actionCheck.BehaviorDivStop();
-                        // A cancelled dialog returns null, which replaces any key chosen earlier.
-                        FileKey = CargarArchivo(FileHelper.FileFilter.KeyFile, ConfigurationManager.AppSettings["DIV_KEY_FIRMA"]);
+                        // A cancelled dialog returns null and keeps the key chosen earlier, whose
+                        // name the page still shows.
+                        FileKey = CargarArchivo(FileHelper.FileFilter.KeyFile, ConfigurationManager.AppSettings["DIV_KEY_FIRMA"]) ?? FileKey;
                         MonitorearAccion();
                         break;
                     case "OPUPLOADCER":
                         actionCheck.BehaviorDivStop();
-                        FileCer = CargarArchivo(FileHelper.FileFilter.CertFile, ConfigurationManager.AppSettings["DIV_CER_FIRMA"]);
+                        FileCer = CargarArchivo(FileHelper.FileFilter.CertFile, ConfigurationManager.AppSettings["DIV_CER_FIRMA"]) ?? FileCer;
                         MonitorearAccion();
                         break;
                     case "OPCONTINUAR":

@@ -113,10 +113,10 @@ namespace HostClientWindows.Services
             LlenarDivHtml(elementos[ConfigurationManager.AppSettings["DIV_PLANTILLA_TEMPORAL"]], data);
         }
 
-        public void CargarDeclaracionNormal(HtmlElementCollection elementos, string datosPrecarga)
+        public string CargarDeclaracionNormal(HtmlElementCollection elementos, string datosPrecarga)
         {
             // The preload is Base64-encoded XML. Only the text of its DeclaracionVigente element
-            // goes into the temporary template section.
+            // goes into the temporary template section; the preload is returned without it.
             XDocument doc = XDocument.Parse(Base64Converter.DecodeBase64(datosPrecarga));
             string informacionPrecarga = doc.Root.Element("DeclaracionVigente").Value;
 
@@ -127,6 +127,7 @@ namespace HostClientWindows.Services
                 doc.Root.Element("DeclaracionVigente").Value = string.Empty;
                 datosPrecarga = Base64Converter.EncodeBase64(doc.ToString());
             }
+            return datosPrecarga;
         }
 
         public void CargarPrecargaHTML(HtmlElementCollection elementos, string datosPrecarga)

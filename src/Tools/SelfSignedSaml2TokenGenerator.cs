@@ -29,9 +29,10 @@ namespace HostClientWindows.Tools
             //Add the conditions
             Saml2Conditions conditions = new Saml2Conditions();
 
-            // Valid from the moment of creation, in UTC.
+            // Valid from the moment of creation, in UTC, for the minutes its exchange for an
+            // access token takes.
             conditions.NotBefore = DateTime.UtcNow;
-            conditions.NotOnOrAfter = DateTime.MaxValue; // quitar tiempo de vida
+            conditions.NotOnOrAfter = conditions.NotBefore.Value.AddMinutes(10);
             conditions.AudienceRestrictions.Add(new Saml2AudienceRestriction(new Uri(audienceUriString, UriKind.RelativeOrAbsolute)));
 
             samlAssertion.Conditions = conditions;
