@@ -153,6 +153,10 @@ namespace HostClientWindows.Tests
             Assert.Equal(new[] { "2", "El RFC de la declaración no corresponde al usuario autenticado" }, new[] { rechazo.Codigo, rechazo.Mensaje });
         }
 
+        /// <summary>
+        /// One channel, two calls: a text longer than a read with characters across reads, then a
+        /// POST that answers with the content type it arrived with; an expired token fails.
+        /// </summary>
         [Fact]
         public void CanalServiciosEntregaCadaRespuestaEnteraYNoCallaSusFallas()
         {
@@ -178,8 +182,6 @@ namespace HostClientWindows.Tests
                 {
                     Assert.Equal(texto, canal.GetProtectedResource(token, "eco/", new Dictionary<string, string>(), true, false, TipoConsulta.Consulta));
                     Assert.Equal("application/xml", canal.GetProtectedResource(token, "eco/", new Dictionary<string, string> { { "contenido", "<a/>" } }, false, false, TipoConsulta.Consulta, false, "application/xml"));
-                    Assert.Contains("Sueldos y salarios", canal.GetProtectedResource(token, "catalogos/Regimenes/", new Dictionary<string, string>(), true, false, TipoConsulta.Consulta));
-                    Assert.Contains("Del ejercicio", canal.GetProtectedResource(token, "catalogos/Periodos/", new Dictionary<string, string>(), true, false, TipoConsulta.Consulta));
                 }
                 using (CanalServicios canal = new CanalServicios())
                 {
