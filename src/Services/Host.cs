@@ -129,9 +129,9 @@ namespace HostClientWindows.Services
         {
             Dictionary<string, string> parametros = new Dictionary<string, string>();
 
-            using (CanalServicios oCanalServcios = new CanalServicios())
+            using (CanalServicios oCanalServicios = new CanalServicios())
             {
-                return oCanalServcios.GetProtectedResource(token, ConfigurationManager.AppSettings["SERVICIO_CATALOGOS"] + catalogo + "/", parametros, true, false, TipoConsulta.Consulta, false, "text/plain");
+                return oCanalServicios.GetProtectedResource(token, ConfigurationManager.AppSettings["SERVICIO_CATALOGOS"] + catalogo + "/", parametros, true, false, TipoConsulta.Consulta, false, "text/plain");
             }
         }
 
@@ -146,9 +146,9 @@ namespace HostClientWindows.Services
             // A null or empty subregime is sent as an empty string, so the key is always present.
             parametros["subRegimen"] = string.IsNullOrEmpty(parameters.subRegimenes) ? string.Empty : parameters.subRegimenes;
             string tokenNovell = CanalServicios.ObtenerTokenAcceso();
-            using (CanalServicios oCanalServcios = new CanalServicios())
+            using (CanalServicios oCanalServicios = new CanalServicios())
             {
-                return oCanalServcios.GetProtectedResource(tokenNovell, ConfigurationManager.AppSettings["SERVICIO_PLANTILLA"], parametros, true, true, TipoConsulta.Consulta, false, "text/plain");
+                return oCanalServicios.GetProtectedResource(tokenNovell, ConfigurationManager.AppSettings["SERVICIO_PLANTILLA"], parametros, true, true, TipoConsulta.Consulta, false, "text/plain");
             }
         }
 
@@ -163,9 +163,9 @@ namespace HostClientWindows.Services
             parametros["tipoDocumento"] = parameters.tipodocumento.HasValue ? parameters.tipodocumento.ToString() : string.Empty;
             parametros["subRegimen"] = string.IsNullOrEmpty(parameters.subRegimenes) ? string.Empty : parameters.subRegimenes;
             string tokenNovell = CanalServicios.ObtenerTokenAcceso();
-            using (CanalServicios oCanalServcios = new CanalServicios())
+            using (CanalServicios oCanalServicios = new CanalServicios())
             {
-                return oCanalServcios.GetProtectedResource(tokenNovell, ConfigurationManager.AppSettings["SERVICIO_PLANTILLA_PDF"], parametros, true, true, TipoConsulta.Consulta, false, "text/plain");
+                return oCanalServicios.GetProtectedResource(tokenNovell, ConfigurationManager.AppSettings["SERVICIO_PLANTILLA_PDF"], parametros, true, true, TipoConsulta.Consulta, false, "text/plain");
             }
         }
 
@@ -205,9 +205,9 @@ namespace HostClientWindows.Services
                 configuracion.Ejercicio = parameters.ejercicio;
             if (parameters.regimen != null)
                 configuracion.Regimen = parameters.regimen;
-            using (CanalServicios oCanalServcios = new CanalServicios())
+            using (CanalServicios oCanalServicios = new CanalServicios())
             {
-                return oCanalServcios.GetProtectedResource(TokenNovell, ConfigurationManager.AppSettings["SERVICIO_PRECARGA"], parametros, true, false, TipoConsulta.Precarga, false, "text/plain");
+                return oCanalServicios.GetProtectedResource(TokenNovell, ConfigurationManager.AppSettings["SERVICIO_PRECARGA"], parametros, true, false, TipoConsulta.Precarga, false, "text/plain");
             }
         }
 
@@ -246,9 +246,9 @@ namespace HostClientWindows.Services
         {
             Dictionary<string, string> parametros = new Dictionary<string, string>();
             parametros["contenido"] = declaracion;
-            using (CanalServicios oCanalServcios = new CanalServicios())
+            using (CanalServicios oCanalServicios = new CanalServicios())
             {
-                return oCanalServcios.GetProtectedResource(TokenNovell, ConfigurationManager.AppSettings["SERVICIO_RECEPCION"], parametros, false, false, TipoConsulta.EnvioDeclaracion, false, "text/plain");
+                return oCanalServicios.GetProtectedResource(TokenNovell, ConfigurationManager.AppSettings["SERVICIO_RECEPCION"], parametros, false, false, TipoConsulta.EnvioDeclaracion, false, "text/plain");
             }
         }
 
@@ -374,9 +374,9 @@ namespace HostClientWindows.Services
             XDocument xmlDeclaracionEnviar = XDocument.Parse(Base64Converter.DecodeBase64(declaracionBase));
 
             string cadenaOriginal;
-            using (CanalServicios oCanalServcios = new CanalServicios())
+            using (CanalServicios oCanalServicios = new CanalServicios())
             {
-                cadenaOriginal = oCanalServcios.ObtenerRecursoLibre(string.Format(ConfigurationManager.AppSettings["URL_CADENAORIGINAL"],
+                cadenaOriginal = oCanalServicios.ObtenerRecursoLibre(string.Format(ConfigurationManager.AppSettings["URL_CADENAORIGINAL"],
                         ConfigurationManager.AppSettings["NOMBRE_STORAGE"]), new Dictionary<string, string>(), "application/xml");
             }
             // Same as the base format: the text before the first '<' is dropped.
