@@ -83,13 +83,13 @@ namespace HostClientWindows.Services
             if (oCatalogos == null)
                 oCatalogos = new Catalogos();
 
-            string tokenNovell = CanalServicios.ObtenerTokenAcceso();
-            oCatalogos.CatalogoEjercicios = ObtenerCatalogo(tokenNovell, "Ejercicios");
-            oCatalogos.CatalogoPeriodicidad = ObtenerCatalogo(tokenNovell, "Periodicidades");
-            oCatalogos.CatalogoPeriodo = ObtenerCatalogo(tokenNovell, "Periodos");
-            oCatalogos.CatalogoTiposDeclaracion = ObtenerCatalogo(tokenNovell, "TiposDeclaracion");
-            oCatalogos.CatalogoTiposComplementaria = ObtenerCatalogo(tokenNovell, "TiposComplementaria");
-            oCatalogos.CatalogoRegimenes = ObtenerCatalogo(tokenNovell, "Regimenes");
+            string tokenAcceso = CanalServicios.ObtenerTokenAcceso();
+            oCatalogos.CatalogoEjercicios = ObtenerCatalogo(tokenAcceso, "Ejercicios");
+            oCatalogos.CatalogoPeriodicidad = ObtenerCatalogo(tokenAcceso, "Periodicidades");
+            oCatalogos.CatalogoPeriodo = ObtenerCatalogo(tokenAcceso, "Periodos");
+            oCatalogos.CatalogoTiposDeclaracion = ObtenerCatalogo(tokenAcceso, "TiposDeclaracion");
+            oCatalogos.CatalogoTiposComplementaria = ObtenerCatalogo(tokenAcceso, "TiposComplementaria");
+            oCatalogos.CatalogoRegimenes = ObtenerCatalogo(tokenAcceso, "Regimenes");
 
 
             return oCatalogos;
@@ -103,8 +103,8 @@ namespace HostClientWindows.Services
         {
             if (oCatalogos == null)
                 oCatalogos = new Catalogos();
-            string tokenNovell = CanalServicios.ObtenerTokenAcceso();
-            oCatalogos.CatalogoSubRegimenes = ObtenerCatalogo(tokenNovell, "SubRegimenes");
+            string tokenAcceso = CanalServicios.ObtenerTokenAcceso();
+            oCatalogos.CatalogoSubRegimenes = ObtenerCatalogo(tokenAcceso, "SubRegimenes");
             return oCatalogos;
         }
 
@@ -115,8 +115,8 @@ namespace HostClientWindows.Services
         {
             if (oCatalogos == null)
                 oCatalogos = new Catalogos();
-            string tokenNovell = CanalServicios.ObtenerTokenAcceso();
-            oCatalogos.CatalogoAreasGeograficas = ObtenerCatalogo(tokenNovell, "AreasGeograficas");
+            string tokenAcceso = CanalServicios.ObtenerTokenAcceso();
+            oCatalogos.CatalogoAreasGeograficas = ObtenerCatalogo(tokenAcceso, "AreasGeograficas");
             return oCatalogos;
         }
 
@@ -145,10 +145,10 @@ namespace HostClientWindows.Services
             parametros["regimen"] = parameters.regimen;
             // A null or empty subregime is sent as an empty string, so the key is always present.
             parametros["subRegimen"] = string.IsNullOrEmpty(parameters.subRegimenes) ? string.Empty : parameters.subRegimenes;
-            string tokenNovell = CanalServicios.ObtenerTokenAcceso();
+            string tokenAcceso = CanalServicios.ObtenerTokenAcceso();
             using (CanalServicios oCanalServicios = new CanalServicios())
             {
-                return oCanalServicios.GetProtectedResource(tokenNovell, ConfigurationManager.AppSettings["SERVICIO_PLANTILLA"], parametros, true, true, TipoConsulta.Consulta, false, "text/plain");
+                return oCanalServicios.GetProtectedResource(tokenAcceso, ConfigurationManager.AppSettings["SERVICIO_PLANTILLA"], parametros, true, true, TipoConsulta.Consulta, false, "text/plain");
             }
         }
 
@@ -162,10 +162,10 @@ namespace HostClientWindows.Services
             // A missing document type is sent as an empty string instead of being left out.
             parametros["tipoDocumento"] = parameters.tipodocumento.HasValue ? parameters.tipodocumento.ToString() : string.Empty;
             parametros["subRegimen"] = string.IsNullOrEmpty(parameters.subRegimenes) ? string.Empty : parameters.subRegimenes;
-            string tokenNovell = CanalServicios.ObtenerTokenAcceso();
+            string tokenAcceso = CanalServicios.ObtenerTokenAcceso();
             using (CanalServicios oCanalServicios = new CanalServicios())
             {
-                return oCanalServicios.GetProtectedResource(tokenNovell, ConfigurationManager.AppSettings["SERVICIO_PLANTILLA_PDF"], parametros, true, true, TipoConsulta.Consulta, false, "text/plain");
+                return oCanalServicios.GetProtectedResource(tokenAcceso, ConfigurationManager.AppSettings["SERVICIO_PLANTILLA_PDF"], parametros, true, true, TipoConsulta.Consulta, false, "text/plain");
             }
         }
 
@@ -184,7 +184,7 @@ namespace HostClientWindows.Services
             return recurso.Substring(recurso.IndexOf('<'));
         }
 
-        internal string ObtenerDatosPrecarga(Parametros parameters, string TokenNovell)
+        internal string ObtenerDatosPrecarga(Parametros parameters, string tokenNovell)
         {
             Dictionary<string, string> parametros = new Dictionary<string, string>();
             parametros["ejercicio"] = parameters.ejercicio;
@@ -207,7 +207,7 @@ namespace HostClientWindows.Services
                 configuracion.Regimen = parameters.regimen;
             using (CanalServicios oCanalServicios = new CanalServicios())
             {
-                return oCanalServicios.GetProtectedResource(TokenNovell, ConfigurationManager.AppSettings["SERVICIO_PRECARGA"], parametros, true, false, TipoConsulta.Precarga, false, "text/plain");
+                return oCanalServicios.GetProtectedResource(tokenNovell, ConfigurationManager.AppSettings["SERVICIO_PRECARGA"], parametros, true, false, TipoConsulta.Precarga, false, "text/plain");
             }
         }
 
@@ -242,13 +242,13 @@ namespace HostClientWindows.Services
         /// <summary>
         /// Sends the current declaracion field, so DECLARACION must be set before this call.
         /// </summary>
-        internal string EnviarDeclaracion(string TokenNovell)
+        internal string EnviarDeclaracion(string tokenNovell)
         {
             Dictionary<string, string> parametros = new Dictionary<string, string>();
             parametros["contenido"] = declaracion;
             using (CanalServicios oCanalServicios = new CanalServicios())
             {
-                return oCanalServicios.GetProtectedResource(TokenNovell, ConfigurationManager.AppSettings["SERVICIO_RECEPCION"], parametros, false, false, TipoConsulta.EnvioDeclaracion, false, "text/plain");
+                return oCanalServicios.GetProtectedResource(tokenNovell, ConfigurationManager.AppSettings["SERVICIO_RECEPCION"], parametros, false, false, TipoConsulta.EnvioDeclaracion, false, "text/plain");
             }
         }
 
@@ -455,10 +455,10 @@ namespace HostClientWindows.Services
             parametros["periodicidad"] = ConfigurationManager.AppSettings["Periodicidad"];
             parametros["regimen"] = parameters.regimen;
 
-            string tokenNovell = CanalServicios.ObtenerTokenAcceso();
+            string tokenAcceso = CanalServicios.ObtenerTokenAcceso();
             using (CanalServicios oCanalServicios = new CanalServicios())
             {
-                return oCanalServicios.GetProtectedResource(tokenNovell, ConfigurationManager.AppSettings["SERVICIO_HOJATRABAJO_PDF"], parametros, false, false, TipoConsulta.RevisionDeclaracion, true, "text/plain");
+                return oCanalServicios.GetProtectedResource(tokenAcceso, ConfigurationManager.AppSettings["SERVICIO_HOJATRABAJO_PDF"], parametros, false, false, TipoConsulta.RevisionDeclaracion, true, "text/plain");
             }
         }
 
@@ -471,10 +471,10 @@ namespace HostClientWindows.Services
             parametros["periodicidad"] = ConfigurationManager.AppSettings["Periodicidad"];
             parametros["regimen"] = parameters.regimen;
 
-            string tokenNovell = CanalServicios.ObtenerTokenAcceso();
+            string tokenAcceso = CanalServicios.ObtenerTokenAcceso();
             using (CanalServicios oCanalServicios = new CanalServicios())
             {
-                return oCanalServicios.ObtenerRecursoBytes(tokenNovell, ConfigurationManager.AppSettings["SERVICIO_HOJATRABAJO_PDF_BYTE"], parametros, false, false, TipoConsulta.RevisionDeclaracion, true, "Application/pdf");
+                return oCanalServicios.ObtenerRecursoBytes(tokenAcceso, ConfigurationManager.AppSettings["SERVICIO_HOJATRABAJO_PDF_BYTE"], parametros, false, false, TipoConsulta.RevisionDeclaracion, true, "Application/pdf");
             }
         }
 
