@@ -107,7 +107,7 @@ namespace HostClientWindows.Services
                 else if (isComposed)
                 {
                     //Leer el XML desde el diccionario recibido.
-                    var buffer1 = Encoding.UTF8.GetBytes(requestParameters["contenido"]);
+                    var body = Encoding.UTF8.GetBytes(requestParameters["contenido"]);
                     // The contenido entry becomes the body and is removed from the caller's
                     // dictionary, so only the remaining entries form the query string. A later
                     // call with the same dictionary no longer finds contenido.
@@ -120,24 +120,24 @@ namespace HostClientWindows.Services
                     webrequest = WebRequest.Create(string.Format("{0}?{1}", url, resourceParam)) as HttpWebRequest;
                     webrequest.Headers.Add("Authorization", "Bearer " + accessToken);
                     webrequest.Method = "POST";
-                    webrequest.ContentLength = buffer1.Length;
+                    webrequest.ContentLength = body.Length;
                     webrequest.ContentType = "text/plain";
-                    Stream postData1 = webrequest.GetRequestStream();
-                    postData1.Write(buffer1, 0, buffer1.Length);
-                    postData1.Close();
+                    Stream postData = webrequest.GetRequestStream();
+                    postData.Write(body, 0, body.Length);
+                    postData.Close();
                 }
                 else
                 {
                     webrequest.Method = "POST";
                     // contenido must be present or KeyNotFoundException is thrown; here the
                     // dictionary is left unchanged.
-                    var buffer1 = Encoding.UTF8.GetBytes(requestParameters["contenido"]);
-                    webrequest.ContentLength = buffer1.Length;
+                    var body = Encoding.UTF8.GetBytes(requestParameters["contenido"]);
+                    webrequest.ContentLength = body.Length;
                     webrequest.ContentType = contentType;
 
-                    Stream postData1 = webrequest.GetRequestStream();
-                    postData1.Write(buffer1, 0, buffer1.Length);
-                    postData1.Close();
+                    Stream postData = webrequest.GetRequestStream();
+                    postData.Write(body, 0, body.Length);
+                    postData.Close();
                 }
                 if(isZipped)
                 {
@@ -213,7 +213,7 @@ namespace HostClientWindows.Services
                     webrequest = WebRequest.Create(string.Format("{0}?{1}", url, resourceParam)) as HttpWebRequest;
             
                 //Leer el XML desde el diccionario recibido.
-                var buffer1 = Encoding.UTF8.GetBytes(requestParameters["contenido"]);
+                var body = Encoding.UTF8.GetBytes(requestParameters["contenido"]);
                 requestParameters.Remove("contenido");
                 resourceParam = requestParameters.Encode();
 
@@ -224,11 +224,11 @@ namespace HostClientWindows.Services
                 // TIMEOUT_SERVICIOS is in milliseconds and bounds this synchronous call; when it
                 // elapses a WebException is thrown.
                 webrequest.Timeout = Convert.ToInt32(ConfigurationManager.AppSettings["TIMEOUT_SERVICIOS"]);
-                webrequest.ContentLength = buffer1.Length;
+                webrequest.ContentLength = body.Length;
 
-                Stream postData1 = webrequest.GetRequestStream();
-                postData1.Write(buffer1, 0, buffer1.Length);
-                postData1.Close();
+                Stream postData = webrequest.GetRequestStream();
+                postData.Write(body, 0, body.Length);
+                postData.Close();
                 HttpWebResponse httpWebResponse = webrequest.GetResponse() as HttpWebResponse;
                 byte[] resultado = null;
 
@@ -264,7 +264,7 @@ namespace HostClientWindows.Services
             // The response is read asynchronously, so HttpWebRequest.Timeout does not apply. The
             // wait registered next aborts the request after TIMEOUT_SERVICIOS milliseconds
             // instead.
-            IAsyncResult r = (IAsyncResult)webrequest.BeginGetResponse(new AsyncCallback(RespCallback), rs);
+            IAsyncResult r = webrequest.BeginGetResponse(new AsyncCallback(RespCallback), rs);
             // Timeout for the request.
             ThreadPool.RegisterWaitForSingleObject(r.AsyncWaitHandle, new WaitOrTimerCallback(TimeoutCallback), webrequest, Convert.ToInt32(ConfigurationManager.AppSettings["TIMEOUT_SERVICIOS"]), true);
             // Blocks until a callback signals, either after the whole body is read or on any
