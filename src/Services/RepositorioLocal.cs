@@ -45,10 +45,10 @@ namespace HostClientWindows.Services
         public RepositorioLocal() { }
         #endregion
 
-        public void GuardarDeclaracionDisco(System.Windows.Forms.WebBrowser document, Parametros parameters)
+        public void GuardarDeclaracionDisco(System.Windows.Forms.WebBrowser navegador, Parametros parameters)
         {
             // Only the inner HTML of the DVDECLARACION element in the page body is saved.
-            GuardarDeclaracionDisco(document.Document.Body.Children["DVDECLARACION"].InnerHtml, parameters);
+            GuardarDeclaracionDisco(navegador.Document.Body.Children["DVDECLARACION"].InnerHtml, parameters);
         }
 
         public void GuardarDeclaracionDisco(string cadenaDeclaracion, Parametros parameters)
@@ -147,7 +147,7 @@ namespace HostClientWindows.Services
                 var declaracion = REPOSITORIO_DECLARACIONES + "\\" + archivoDeclaracion + ".xml";
                 var precarga = REPOSITORIO_PRECARGA_TEMP + "\\" + archivoDeclaracion + ".bin";
                 var formatoBasePdf = REPOSITORIO_PLANTILLAS_PDF + "\\" + archivoDeclaracion + ".xml";
-                var precargaPdf = REPOSITORIO_ACUSE_TEMP + "\\" + archivoDeclaracion + ".pdf";
+                var hojaTrabajoPdf = REPOSITORIO_ACUSE_TEMP + "\\" + archivoDeclaracion + ".pdf";
 
                 // The draft, prefill, PDF template and worksheet all share the same key and are
                 // removed together. Any exception during this makes the method return false.
@@ -163,9 +163,9 @@ namespace HostClientWindows.Services
                 {
                     File.Delete(formatoBasePdf);
                 }
-                while (!Utilerias.IsFileLocked(precargaPdf))
+                while (!Utilerias.IsFileLocked(hojaTrabajoPdf))
                 {
-                    File.Delete(precargaPdf);
+                    File.Delete(hojaTrabajoPdf);
                 }
             }
             catch (Exception)
@@ -178,7 +178,6 @@ namespace HostClientWindows.Services
 
         public string CargarDatosPlantillaXML(Parametros parameters)
         {
-            var datos = string.Empty;
             var documentoXML = new XmlDocument();
             // Setting XmlResolver to null keeps the load from resolving external resources
             // referenced by the file.
@@ -190,18 +189,16 @@ namespace HostClientWindows.Services
             }
             var rutaArchivo = string.Concat(this.REPOSITORIO_PLANTILLAS, "\\", ObtenerIdentificadorPlantilla(parameters), ".xml");
             documentoXML.Load(rutaArchivo);
-            datos = documentoXML.InnerXml;
-            return Base64Converter.EncodeBase64(datos);
+            return Base64Converter.EncodeBase64(documentoXML.InnerXml);
         }
 
         public string CargarDatosPlantillaTemporalXML(Parametros parameters)
         {
-            var rutaArchivo = string.Empty;
             if (!Directory.Exists(REPOSITORIO_DECLARACIONES))
             {
                 Directory.CreateDirectory(this.REPOSITORIO_DECLARACIONES);
             }
-            rutaArchivo = string.Concat(REPOSITORIO_DECLARACIONES, "\\", NombreArchivo(parameters.idForma), ".xml");
+            var rutaArchivo = string.Concat(REPOSITORIO_DECLARACIONES, "\\", NombreArchivo(parameters.idForma), ".xml");
             XmlDocument documentoXML = new XmlDocument();
             documentoXML.XmlResolver = null;
             documentoXML.Load(rutaArchivo);
@@ -233,10 +230,10 @@ namespace HostClientWindows.Services
 
         public void CargarPlantillaXml(HtmlElementCollection elemento, string data, Parametros parameters)
         {
-            using (MotorProxy mDC = new MotorProxy())
+            using (MotorProxy motorProxy = new MotorProxy())
             {
-                mDC.LlenarDivHtml(elemento[ConfigurationManager.AppSettings["DIV_PLANTILLA"]], data);
-                mDC.LlenarDivHtml(elemento[ConfigurationManager.AppSettings["DIV_MONTO"]], parameters.monto);
+                motorProxy.LlenarDivHtml(elemento[ConfigurationManager.AppSettings["DIV_PLANTILLA"]], data);
+                motorProxy.LlenarDivHtml(elemento[ConfigurationManager.AppSettings["DIV_MONTO"]], parameters.monto);
             }
             if (!Directory.Exists(this.REPOSITORIO_PLANTILLAS))
             {
@@ -441,29 +438,29 @@ namespace HostClientWindows.Services
 
         public DatosContribuyente ObtenerPreCargaLocal(Parametros parameters)
         {
-            var plantilla = XDocument.Parse(ObtenerDatosArchivoPreCarga(parameters));
+            var precarga = XDocument.Parse(ObtenerDatosArchivoPreCarga(parameters));
             // Only the first DatosGenerales element is used. TipoPersona "F" builds the name from
             // given name and both surnames. Any other value uses RazonSocial followed by
             // TipoSociedad.
-            var datosContribuyente = plantilla.Root.Elements("DatosGenerales").Select(elem => new DatosContribuyente()
+            var datosContribuyente = precarga.Root.Elements("DatosGenerales").Select(elem => new DatosContribuyente()
             {
                 rfc = elem.Element("Rfc").Value,
                 nombre = elem.Element("TipoPersona").Value.Equals("F") ? string.Concat(elem.Element("Nombre").Value, " ", elem.Element("ApellidoPaterno").Value, " ", elem.Element("ApellidoMaterno").Value) : string.Concat(elem.Element("RazonSocial").Value, " ", elem.Element("TipoSociedad").Value),
                 tipopersona = elem.Element("TipoPersona").Value
             }).FirstOrDefault();
-            datosContribuyente.tipodeclaraciontexto = plantilla.Root.Element("TipoDeclaracion") != null ? plantilla.Root.Element("TipoDeclaracion").Value : string.Empty;
-            datosContribuyente.tipocomplementariatexto = plantilla.Root.Element("DescripcionTipoComplementaria") != null ? plantilla.Root.Element("DescripcionTipoComplementaria").Value : string.Empty;
-            datosContribuyente.periodotexto = plantilla.Root.Element("DescripcionPeriodo") != null ? plantilla.Root.Element("DescripcionPeriodo").Value : string.Empty;
+            datosContribuyente.tipodeclaraciontexto = precarga.Root.Element("TipoDeclaracion") != null ? precarga.Root.Element("TipoDeclaracion").Value : string.Empty;
+            datosContribuyente.tipocomplementariatexto = precarga.Root.Element("DescripcionTipoComplementaria") != null ? precarga.Root.Element("DescripcionTipoComplementaria").Value : string.Empty;
+            datosContribuyente.periodotexto = precarga.Root.Element("DescripcionPeriodo") != null ? precarga.Root.Element("DescripcionPeriodo").Value : string.Empty;
 
-            if (plantilla.Root.Element("SubRegimenes") != null && plantilla.Root.Element("SubRegimenes").HasElements)
+            if (precarga.Root.Element("SubRegimenes") != null && precarga.Root.Element("SubRegimenes").HasElements)
             {
                 // Sub-regime ids are stored comma-separated in parameters.
                 // ObtenerIdentificadorPlantilla then splits them again to build the template key.
-                parameters.subRegimenes = string.Join(",", plantilla.Root.Element("SubRegimenes").Elements("Catalogo").Select(x => x.Element("IdCatalogo").Value).ToArray());
+                parameters.subRegimenes = string.Join(",", precarga.Root.Element("SubRegimenes").Elements("Catalogo").Select(x => x.Element("IdCatalogo").Value).ToArray());
             }
 
             // When IdAreaGeografica is absent, the geographic area is set to empty.
-            parameters.areageografica = plantilla.Root.Element("IdAreaGeografica") != null ? plantilla.Root.Element("IdAreaGeografica").Value : string.Empty;
+            parameters.areageografica = precarga.Root.Element("IdAreaGeografica") != null ? precarga.Root.Element("IdAreaGeografica").Value : string.Empty;
 
             return datosContribuyente;
         }
