@@ -13,6 +13,7 @@ using HostClientWindows.Modelo;
 using HostClientWindows.Tools;
 using HostClientWindows.Services;
 using Newtonsoft.Json;
+using Zenlania.DeclaracionesAnuales.Entidad.Enumeracion;
 
 namespace HostClientWindows
 {
@@ -65,7 +66,7 @@ namespace HostClientWindows
         private bool hayConexion = true;
         private bool cierraForm = false;
         private string cadenaPreCarga = string.Empty;
-        private bool pruebaBandera = false;
+        private bool trabajoEnCurso = false;
         private BackgroundWorker worker = new BackgroundWorker();
         private System.ComponentModel.IContainer components = null;
         private System.Windows.Forms.WebBrowser webBrowser;
@@ -172,7 +173,7 @@ namespace HostClientWindows
         /// <param name="e"></param>
         private void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            pruebaBandera = false;
+            trabajoEnCurso = false;
             // e.Result is only the phase that DoWork received. If DoWork threw, there is no
             // Result: the error is logged and shown instead.
             if (e.Error != null)
@@ -206,7 +207,7 @@ namespace HostClientWindows
             FaseMotor faseMotor = (FaseMotor)e.Argument;
             // These worker cases run off the UI thread and rely on CargarDatoDiv,
             // ModificarTextoForma and MonitorearAccion to reach the UI through Invoke.
-            pruebaBandera = true;
+            trabajoEnCurso = true;
             switch (faseMotor)
             {
                 case FaseMotor.CARGA_PANTALLA_INICIO:
@@ -673,9 +674,7 @@ namespace HostClientWindows
         {
             try
             {
-                Catalogos catalogosConfiguracion = new Catalogos();
-
-                catalogosConfiguracion = this.hostService.ObtenerCatalogosConfiguracion();
+                Catalogos catalogosConfiguracion = this.hostService.ObtenerCatalogosConfiguracion();
                 this.CargaCatalogos(catalogosConfiguracion);
             }
             catch (Exception ex)
@@ -731,8 +730,8 @@ namespace HostClientWindows
                 case "PANTALLA_INICIO":
                     // For PANTALLA_INICIO, dato must be a string array with two items: the
                     // declarations first, then the taxpayers.
-                    string[] pedazosBD = (string[])dato;
-                    motorProxy.CargarDatosPantallaInicio(this.thisBrowser.Document.Body.Children, pedazosBD[0], pedazosBD[1]);
+                    string[] datosPantallaInicio = (string[])dato;
+                    motorProxy.CargarDatosPantallaInicio(this.thisBrowser.Document.Body.Children, datosPantallaInicio[0], datosPantallaInicio[1]);
                     break;
 
                 case "CATALOGOS":
@@ -748,9 +747,9 @@ namespace HostClientWindows
                     break;
 
                 case "CARGA_PLANTILLAS":
-                    using (RepositorioLocal respositorioLocal = new RepositorioLocal())
+                    using (RepositorioLocal repositorioLocal = new RepositorioLocal())
                     {
-                        respositorioLocal.CargarPlantillaXml(this.thisBrowser.Document.Body.Children, (string)dato, this.parameters);
+                        repositorioLocal.CargarPlantillaXml(this.thisBrowser.Document.Body.Children, (string)dato, this.parameters);
                     }
                     break;
 
@@ -1021,9 +1020,9 @@ namespace HostClientWindows
                               State = NavigationState.LoadComplementaryTemplate;
                           }
 
-                          // Both paths that start a download fix tipodocumento to 9 before the
-                          // template is requested.
-                          parameters.tipodocumento = 9;
+                          // Both paths that start a download set tipodocumento to the review
+                          // document type before the template is requested.
+                          parameters.tipodocumento = (int)TipoDocumento.RevisionDeclaracion;
                           this.RedireccionaPaginaEngine("stepthree.html");
                           break;
                       //OPCION: Confirmar la eliminación de la declaración local.
@@ -1033,7 +1032,7 @@ namespace HostClientWindows
                               // OPDELETELOCALDEC uses the parameters stored by the earlier
                               // OPDESCARGA. It assumes the page sends it only after OPDESCARGA has
                               // run, and takes the same load path.
-                              parameters.tipodocumento = 9;
+                              parameters.tipodocumento = (int)TipoDocumento.RevisionDeclaracion;
                               State = parameters.tipodeclaracion != ConfigurationManager.AppSettings["DECLARACION_COMPLEMENTARIA"] ? NavigationState.LoadTemplate : NavigationState.LoadComplementaryTemplate;
                               actionCheck.BehaviorDivStop();
                               this.RedireccionaPaginaEngine("stepthree.html");
@@ -1341,10 +1340,9 @@ namespace HostClientWindows
 
             this.Text = "Cargando...";
 
-            WebBrowser navegadorInterceptor = (WebBrowser)sender;
             if (this.State == NavigationState.UnLogged)
             {
-                InterceptarToken(navegadorInterceptor);
+                InterceptarToken(navegador);
             }
         }
 
@@ -1419,7 +1417,6 @@ namespace HostClientWindows
                 repositorioLocal.GuardarDeclaracionDisco(hostService.DECLARACION, parameters);
             }
 
-            string cadCertificado = Convert.ToBase64String(cer);
             // The signed result replaces DECLARACION. The copy on disk written above stays the
             // unsigned version.
             hostService.DECLARACION = hostService.FirmarDeclaracion(clave, cer, key, password, hostService.DECLARACION);
