@@ -28,7 +28,7 @@ namespace HostClientWindows
             webBrowserAcuse.DocumentCompleted += webBrowserAcuse_DocumentCompleted;
         }
 
-        public string urlPdfTemporal
+        public string UrlPdfTemporal
         {
             get;
             set;
@@ -37,7 +37,7 @@ namespace HostClientWindows
         /// <summary>
         /// Url del acuse
         /// </summary>
-        public string urlAcuse
+        public string UrlAcuse
         {
             get;
             set;
@@ -47,10 +47,10 @@ namespace HostClientWindows
         {
             get
             {
-                // Cached on first access; urlPdfTemporal must be an absolute URI by then.
+                // Cached on first access; UrlPdfTemporal must be an absolute URI by then.
                 if(uriPdfTemporal == null)
                 {
-                    uriPdfTemporal = new Uri(urlPdfTemporal);
+                    uriPdfTemporal = new Uri(UrlPdfTemporal);
                 }
                 return uriPdfTemporal;
             }
@@ -73,7 +73,7 @@ namespace HostClientWindows
             // Frames also raise DocumentCompleted; only the top-level document is handled.
             if (webBrowserAcuse.Url.Equals(e.Url))
             {
-                webBrowserAcuse.Document.Body.Children[ConfigurationManager.AppSettings["DIV_ACUSE"]].InnerHtml = Base64Converter.EncodeBase64(urlPdfTemporal);
+                webBrowserAcuse.Document.Body.Children[ConfigurationManager.AppSettings["DIV_ACUSE"]].InnerHtml = Base64Converter.EncodeBase64(UrlPdfTemporal);
                 MonitorearAccion();
                 // Detached after the first top-level load so setup runs once.
                 webBrowserAcuse.DocumentCompleted -= webBrowserAcuse_DocumentCompleted;
@@ -83,9 +83,9 @@ namespace HostClientWindows
         private void AbrirUrl()
         {
             Uri nextLocation = null;
-            // {0} is the startup path and {1} is urlAcuse. If no URI results, nothing is
+            // {0} is the startup path and {1} is UrlAcuse. If no URI results, nothing is
             // navigated.
-            if (Uri.TryCreate(string.Format(ConfigurationManager.AppSettings["DIRECTORIO_MOTOR"], Application.StartupPath, urlAcuse),
+            if (Uri.TryCreate(string.Format(ConfigurationManager.AppSettings["DIRECTORIO_MOTOR"], Application.StartupPath, UrlAcuse),
                 UriKind.RelativeOrAbsolute, out nextLocation))
             {
                 webBrowserAcuse.Navigate(nextLocation);

@@ -30,9 +30,9 @@ namespace HostClientWindows
         public string UrlPdfTemporal { get; set; }
 
         /// <summary>
-        /// Url del acuse
+        /// Url de la hoja de trabajo
         /// </summary>
-        public string UrlAcuse { get; set; }
+        public string UrlHojaTrabajo { get; set; }
 
         /// <summary>
         /// Parsed on first access and cached. UrlPdfTemporal must hold an absolute URI by then,
@@ -63,30 +63,30 @@ namespace HostClientWindows
         #region Web Browser Event
 
 
-        private void webBrowserAcuse_DocumentCompleted(object sender,
+        private void webBrowserHojaTrabajo_DocumentCompleted(object sender,
             WebBrowserDocumentCompletedEventArgs e)
         {
             // DocumentCompleted also fires for frames. Only the top-level document, whose URL
             // matches the browser's, is handled.
-            if (webBrowserAcuse.Url.Equals(e.Url))
+            if (webBrowserHojaTrabajo.Url.Equals(e.Url))
             {
-                webBrowserAcuse.Document.Body.Children[ConfigurationManager.AppSettings["DIV_ACUSE"]].InnerHtml = Base64Converter.EncodeBase64(UrlPdfTemporal);
+                webBrowserHojaTrabajo.Document.Body.Children[ConfigurationManager.AppSettings["DIV_ACUSE"]].InnerHtml = Base64Converter.EncodeBase64(UrlPdfTemporal);
                 MonitorearAccion();
                 // The handler is detached after the first top-level load, so the div is filled and
                 // monitoring is started only once.
-                webBrowserAcuse.DocumentCompleted -= webBrowserAcuse_DocumentCompleted;
+                webBrowserHojaTrabajo.DocumentCompleted -= webBrowserHojaTrabajo_DocumentCompleted;
             }
         }
 
         private void AbrirUrl()
         {
             Uri nextLocation = null;
-            // {0} is the startup path and {1} is UrlAcuse. If no URI results, the window stays
+            // {0} is the startup path and {1} is UrlHojaTrabajo. If no URI results, the window stays
             // blank.
-            if (Uri.TryCreate(string.Format(ConfigurationManager.AppSettings["DIRECTORIO_MOTOR"], Application.StartupPath, UrlAcuse),
+            if (Uri.TryCreate(string.Format(ConfigurationManager.AppSettings["DIRECTORIO_MOTOR"], Application.StartupPath, UrlHojaTrabajo),
                 UriKind.RelativeOrAbsolute, out nextLocation))
             {
-                webBrowserAcuse.Navigate(nextLocation);
+                webBrowserHojaTrabajo.Navigate(nextLocation);
             }
         }
 
@@ -97,7 +97,7 @@ namespace HostClientWindows
         private void MonitorearAccion()
         {
             actionCheck = new BehaviorDivCheck();
-            actionCheck.HtmlElementToCheck = webBrowserAcuse.Document.Body.Children[ConfigurationManager.AppSettings["DIV_OPERACIONES"]];
+            actionCheck.HtmlElementToCheck = webBrowserHojaTrabajo.Document.Body.Children[ConfigurationManager.AppSettings["DIV_OPERACIONES"]];
             actionCheck.TheTimeChanged += TimeHasChanged;        
         }
         #endregion
@@ -108,7 +108,7 @@ namespace HostClientWindows
         {
             base.OnLoad(e);  
             AbrirUrl();
-            webBrowserAcuse.DocumentCompleted += webBrowserAcuse_DocumentCompleted;
+            webBrowserHojaTrabajo.DocumentCompleted += webBrowserHojaTrabajo_DocumentCompleted;
         }
 
         internal void TimeHasChanged(string actionToDo)
@@ -119,7 +119,7 @@ namespace HostClientWindows
                 Modelo.Accion accion = JsonConvert.DeserializeObject<Modelo.Accion>(actionToDo);
                 // The reset comes before the switch so a repeated check does not run the same
                 // operation twice.
-                webBrowserAcuse.Document.Body.Children[ConfigurationManager.AppSettings["DIV_OPERACIONES"]].InnerHtml = "-";
+                webBrowserHojaTrabajo.Document.Body.Children[ConfigurationManager.AppSettings["DIV_OPERACIONES"]].InnerHtml = "-";
                 switch (accion.Operacion)
                 {
                     case "OPCERRARHOJATRABAJO":
@@ -157,18 +157,18 @@ namespace HostClientWindows
 
         private void InitializeComponent()
         {
-            this.webBrowserAcuse = new System.Windows.Forms.WebBrowser();
+            this.webBrowserHojaTrabajo = new System.Windows.Forms.WebBrowser();
             this.SuspendLayout();
             // 
-            // webBrowserAcuse
+            // webBrowserHojaTrabajo
             // 
-            this.webBrowserAcuse.Dock = System.Windows.Forms.DockStyle.Fill;
-            this.webBrowserAcuse.IsWebBrowserContextMenuEnabled = false;
-            this.webBrowserAcuse.Location = new System.Drawing.Point(0, 0);
-            this.webBrowserAcuse.MinimumSize = new System.Drawing.Size(20, 20);
-            this.webBrowserAcuse.Name = "webBrowserAcuse";
-            this.webBrowserAcuse.Size = new System.Drawing.Size(791, 504);
-            this.webBrowserAcuse.TabIndex = 2;
+            this.webBrowserHojaTrabajo.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.webBrowserHojaTrabajo.IsWebBrowserContextMenuEnabled = false;
+            this.webBrowserHojaTrabajo.Location = new System.Drawing.Point(0, 0);
+            this.webBrowserHojaTrabajo.MinimumSize = new System.Drawing.Size(20, 20);
+            this.webBrowserHojaTrabajo.Name = "webBrowserHojaTrabajo";
+            this.webBrowserHojaTrabajo.Size = new System.Drawing.Size(791, 504);
+            this.webBrowserHojaTrabajo.TabIndex = 2;
             // 
             // FrmHojaTrabajo
             // 
@@ -176,7 +176,7 @@ namespace HostClientWindows
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(791, 504);
             this.ControlBox = false;
-            this.Controls.Add(this.webBrowserAcuse);
+            this.Controls.Add(this.webBrowserHojaTrabajo);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.SizableToolWindow;
             this.Name = "FrmHojaTrabajo";
             this.Text = "Acuse Declaración";
@@ -188,6 +188,6 @@ namespace HostClientWindows
         private HostClientWindows.Tools.BehaviorDivCheck actionCheck;
         private Uri uriPdfTemporal;
         private System.ComponentModel.IContainer components = null;
-        private System.Windows.Forms.WebBrowser webBrowserAcuse;
+        private System.Windows.Forms.WebBrowser webBrowserHojaTrabajo;
     }
 }

@@ -1442,8 +1442,8 @@ namespace HostClientWindows
             {
                 using (FrmAcuse frmAcuse = new FrmAcuse())
                 {
-                    frmAcuse.urlPdfTemporal = this.mensajeUsuario.Mensaje;
-                    frmAcuse.urlAcuse = "acuse.html";
+                    frmAcuse.UrlPdfTemporal = this.mensajeUsuario.Mensaje;
+                    frmAcuse.UrlAcuse = "acuse.html";
                     frmAcuse.State = NavigationState.ViewReceipt;
                     frmAcuse.ShowDialog(this);
 
