@@ -30,10 +30,8 @@ namespace HostClientWindows.Formas
         {
             base.OnLoad(e);
 
-            String sUrl = Utilerias.ObtenerUrlAutenticacion();
-
             // Navigation starts before the handlers are attached.
-            webBrowser.Navigate(sUrl);
+            webBrowser.Navigate(Utilerias.ObtenerUrlAutenticacion());
             webBrowser.Navigated += webBrowser_Navigated;
             webBrowser.DocumentCompleted += webBrowser_DocumentCompleted;
         }

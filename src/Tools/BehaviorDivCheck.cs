@@ -75,7 +75,7 @@ namespace HostClientWindows.Tools
             // first tick or Timer_Tick meets a null element.
             timer.Start();
         }
-        #endregion ConsctructorS
+        #endregion Constructor
 
         /// <summary>
         /// Permite detener el tiemer.

@@ -37,12 +37,12 @@ namespace HostClientWindows.Tools
 
         public static string ObtenerUrlAutenticacion()
         {
-            string mockNamespace = System.Configuration.ConfigurationManager.AppSettings["NOVELL_NAMESPACE"];
-            string mockTarget = System.Configuration.ConfigurationManager.AppSettings["NOVELL_FED"];
+            string novellNamespace = System.Configuration.ConfigurationManager.AppSettings["NOVELL_NAMESPACE"];
+            string novellFed = System.Configuration.ConfigurationManager.AppSettings["NOVELL_FED"];
             string url = System.Configuration.ConfigurationManager.AppSettings["NOVELL_URL"];
             // NOVELL_URL must contain placeholders {0} for the namespace and {1} for the query
             // string; the query embeds NOVELL_FED twice, as realm and reply host.
-            return string.Format(url, mockNamespace, String.Format("?wa=wsignin1.0&wtrealm=https%3a%2f%2f{0}%2f&wctx=rm%3d0%26id%3dpassive%26ru%3d%252f&wct=2013-12-27T23%3a39%3a56Z&wreply=https%3a%2f%2f{1}", mockTarget, mockTarget));
+            return string.Format(url, novellNamespace, String.Format("?wa=wsignin1.0&wtrealm=https%3a%2f%2f{0}%2f&wctx=rm%3d0%26id%3dpassive%26ru%3d%252f&wct=2013-12-27T23%3a39%3a56Z&wreply=https%3a%2f%2f{1}", novellFed, novellFed));
         }
 
         public static string FormatoFecha(string fecha, string formato)
