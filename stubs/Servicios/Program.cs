@@ -34,8 +34,9 @@ namespace Servicios
 
         public static void Main(string[] args)
         {
-            Iniciar(args.Length > 0 ? args[0] : "http://127.0.0.1:8777/");
-            Console.WriteLine("Servicios en " + (args.Length > 0 ? args[0] : "http://127.0.0.1:8777/"));
+            string prefijo = args.Length > 0 ? args[0] : "http://127.0.0.1:8777/";
+            Iniciar(prefijo);
+            Console.WriteLine("Servicios en " + prefijo);
             Thread.Sleep(Timeout.Infinite);
         }
 
@@ -75,7 +76,7 @@ namespace Servicios
                 else if (ruta.StartsWith("/servicios/") && !acceso && !ruta.EndsWith("/precarga") && !ruta.EndsWith("/recepcion"))
                     Responder(c, 401, "text/plain", "Token de acceso no válido");
                 else if (ruta.StartsWith("/servicios/catalogos/"))
-                    Responder(c, 200, "application/json", JObject.Parse(File.ReadAllText(Path.Combine(datos, "Catalogos.json")))[ruta.Split('/').Last()].ToString(Newtonsoft.Json.Formatting.None));
+                    Responder(c, 200, "application/json", Catalogos()[ruta.Split('/').Last()].ToString(Newtonsoft.Json.Formatting.None));
                 else if (ruta == "/servicios/plantilla")
                     Responder(c, 200, "application/json", RespuestaPlantilla(q["regimen"]));
                 else if (ruta == "/servicios/precarga")
@@ -128,6 +129,7 @@ namespace Servicios
             if (contribuyente == null)
                 return Respuesta("2", Base64("La sesión no es válida o el contribuyente no está registrado"));
             bool complementaria = q["tipoDeclaracion"] == "2";
+            JObject catalogos = Catalogos();
             string vigente = string.Empty;
             if (complementaria)
             {
@@ -140,11 +142,11 @@ namespace Servicios
                 contribuyente.Element("Valores").Elements());
             XElement precarga = new XElement("Precarga",
                 new XElement("Ejercicio", q["ejercicio"]),
-                new XElement("DescripcionRegimen", Descripcion("Regimenes", q["regimen"])),
-                new XElement("TipoDeclaracion", Descripcion("TiposDeclaracion", q["tipoDeclaracion"])),
-                complementaria ? new XElement("TipoComplementaria", Descripcion("TiposComplementaria", q["tipoComplementaria"])) : null,
-                complementaria ? new XElement("DescripcionTipoComplementaria", Descripcion("TiposComplementaria", q["tipoComplementaria"])) : null,
-                new XElement("DescripcionPeriodo", Descripcion("Periodos", q["periodo"])),
+                new XElement("DescripcionRegimen", Descripcion(catalogos, "Regimenes", q["regimen"])),
+                new XElement("TipoDeclaracion", Descripcion(catalogos, "TiposDeclaracion", q["tipoDeclaracion"])),
+                complementaria ? new XElement("TipoComplementaria", Descripcion(catalogos, "TiposComplementaria", q["tipoComplementaria"])) : null,
+                complementaria ? new XElement("DescripcionTipoComplementaria", Descripcion(catalogos, "TiposComplementaria", q["tipoComplementaria"])) : null,
+                new XElement("DescripcionPeriodo", Descripcion(catalogos, "Periodos", q["periodo"])),
                 new XElement("DatosGenerales",
                     new[] { "Rfc", "TipoPersona", "Nombre", "ApellidoPaterno", "ApellidoMaterno", "RazonSocial", "TipoSociedad" }
                         .Select(n => new XElement(n, (string)contribuyente.Attribute(n) ?? string.Empty))),
@@ -214,7 +216,7 @@ namespace Servicios
 
         private static void FormatoFecha(XDocument declaracion, string clave, string formato)
         {
-            XElement propiedad = Propiedades(declaracion).FirstOrDefault(p => (string)p.Attribute("claveinformativa") == clave);
+            XElement propiedad = Campo(declaracion, clave);
             if (propiedad != null && propiedad.Value.Trim() != string.Empty)
                 propiedad.Value = DateTime.Parse(propiedad.Value).ToString(formato, CultureInfo.GetCultureInfo("es-MX")).ToUpper();
         }
@@ -309,20 +311,25 @@ namespace Servicios
             return !string.IsNullOrEmpty(regimen) && regimen.All(char.IsDigit) && File.Exists(archivo) ? XElement.Load(archivo) : null;
         }
 
-        private static string Descripcion(string catalogo, string id)
+        private static JObject Catalogos()
         {
-            JToken entrada = JObject.Parse(File.ReadAllText(Path.Combine(datos, "Catalogos.json")))[catalogo].FirstOrDefault(e => (string)e["Id"] == id);
+            return JObject.Parse(File.ReadAllText(Path.Combine(datos, "Catalogos.json")));
+        }
+
+        private static string Descripcion(JObject catalogos, string catalogo, string id)
+        {
+            JToken entrada = catalogos[catalogo].FirstOrDefault(e => (string)e["Id"] == id);
             return entrada != null ? (string)entrada["Descripcion"] : id;
         }
 
-        private static IEnumerable<XElement> Propiedades(XDocument declaracion)
+        private static XElement Campo(XDocument declaracion, string clave)
         {
-            return declaracion.Root.Elements("entidad").Elements("propiedad");
+            return declaracion.Root.Elements("entidad").Elements("propiedad").FirstOrDefault(p => (string)p.Attribute("claveinformativa") == clave);
         }
 
         private static string Valor(XDocument declaracion, string clave)
         {
-            XElement propiedad = Propiedades(declaracion).FirstOrDefault(p => (string)p.Attribute("claveinformativa") == clave);
+            XElement propiedad = Campo(declaracion, clave);
             return propiedad != null ? propiedad.Value : string.Empty;
         }
 
